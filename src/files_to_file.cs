@@ -98,7 +98,7 @@ namespace installer_lisp_lib
                     {
                         FileInfo fileinf = new FileInfo(file_name_into_here);
                         long size = fileinf.Length;
-                        оглавление.Add(new files_table(file_name_into_here.Substring(path.Length), next_byte, size));
+                        оглавление.Add(new files_table(file_name_into_here.Substring(path.Length).Replace(Path.DirectorySeparatorChar, '\\'), next_byte, size));
                         counter++;
                         next_byte += file_name_into_here.Substring(path.Length).Length + 17;
                     }
