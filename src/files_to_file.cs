@@ -78,7 +78,7 @@ namespace installer_lisp_lib
         public void make_pack_file(string path, string file_name)
         {
             string[] files = Directory.GetFiles(path, "*.*", SearchOption.AllDirectories);
-            if (files.GetUpperBound(0) != 0)
+            if (files.Length != 0)
             {
                 files_count = files.Length;
                 List<files_table> оглавление = new List<files_table>();
