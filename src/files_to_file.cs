@@ -94,7 +94,7 @@ namespace installer_lisp_lib
                 long next_byte = 4;
                 foreach (string file_name_into_here in files)
                 {
-                    if (file_name_into_here != file_name)
+                    if (Path.GetFullPath(file_name_into_here) != Path.GetFullPath(file_name))
                     {
                         FileInfo fileinf = new FileInfo(file_name_into_here);
                         long size = fileinf.Length;
@@ -104,7 +104,7 @@ namespace installer_lisp_lib
                     }
                 }
                 FileStream pack_файл = new FileStream(file_name, FileMode.Create, FileAccess.ReadWrite);
-                pack_файл.Write(BitConverter.GetBytes(files_count), 0, 4);
+                pack_файл.Write(BitConverter.GetBytes(counter), 0, 4);
                 foreach (files_table file_info in оглавление)
                 {
                     string this_buff = file_info.file_name;
