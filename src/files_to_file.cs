@@ -21,13 +21,13 @@ namespace installer_lisp_lib
             pack_файл.Read(four_bytes, 0, 4);
             int file_count = BitConverter.ToInt32(four_bytes, 0);
             int cur_files = 0;
-            string имя_файла = "";
+            List<byte> имя_файла = new List<byte>();
             while (cur_files < file_count)
             {
                 pack_файл.Read(byte_buff, 0, 1);
                 if (byte_buff[0] != 0)
                 {
-                    имя_файла += System.Text.Encoding.Default.GetString(byte_buff);
+                    имя_файла.Add(byte_buff[0]);
                 }
                 else
                 {
@@ -36,8 +36,8 @@ namespace installer_lisp_lib
                     int start = BitConverter.ToInt32(four_bytes, 0);
                     pack_файл.Read(four_bytes, 0, 8);
                     int size = BitConverter.ToInt32(four_bytes, 0);
-                    оглавление.Add(new files_table(имя_файла, start, size));
-                    имя_файла = "";
+                    оглавление.Add(new files_table(System.Text.Encoding.Default.GetString(имя_файла.ToArray()), start, size));
+                    имя_файла.Clear();
                 }
             }
             cur_files = 1;
@@ -100,7 +100,7 @@ namespace installer_lisp_lib
                         long size = fileinf.Length;
                         оглавление.Add(new files_table(file_name_into_here.Substring(path.Length).Replace(Path.DirectorySeparatorChar, '\\'), next_byte, size));
                         counter++;
-                        next_byte += file_name_into_here.Substring(path.Length).Length + 17;
+                        next_byte += System.Text.Encoding.Default.GetByteCount(file_name_into_here.Substring(path.Length)) + 17;
                     }
                 }
                 FileStream pack_файл = new FileStream(file_name, FileMode.Create, FileAccess.ReadWrite);
@@ -108,7 +108,7 @@ namespace installer_lisp_lib
                 foreach (files_table file_info in оглавление)
                 {
                     string this_buff = file_info.file_name;
-                    pack_файл.Write(System.Text.Encoding.Default.GetBytes(this_buff), 0, this_buff.Length);
+                    pack_файл.Write(System.Text.Encoding.Default.GetBytes(this_buff), 0, System.Text.Encoding.Default.GetByteCount(this_buff));
                     pack_файл.Write(BitConverter.GetBytes(0), 0, 1);
                     pack_файл.Write(BitConverter.GetBytes(next_byte), 0, 8);
                     pack_файл.Write(BitConverter.GetBytes(file_info.size), 0, 8);

@@ -29,10 +29,11 @@ namespace installer_lisp_lib
             Directory.CreateDirectory(Path.Combine(папка, "sub", "deep"));
             File.WriteAllText(Path.Combine(папка, "a.txt"), "a");
             File.WriteAllText(Path.Combine(папка, "sub", "b.txt"), "bb");
+            File.WriteAllText(Path.Combine(папка, "sub", "файл.txt"), "ф");
             File.WriteAllBytes(Path.Combine(папка, "sub", "deep", "c.bin"), new byte[] { 0, 1, 2, 255 });
             files_to_file packer = new files_to_file();
             packer.make_pack_file(папка, пакет);
-            Assert.Equal(3, packer.files_count);
+            Assert.Equal(4, packer.files_count);
             packer.extract_pack_file(пакет, распаковка);
             сравнить_папки(папка, распаковка);
         }
