@@ -107,8 +107,8 @@ namespace installer_lisp_lib
                 pack_файл.Write(BitConverter.GetBytes(counter), 0, 4);
                 foreach (files_table file_info in оглавление)
                 {
-                    string this_buff = file_info.file_name;
-                    pack_файл.Write(System.Text.Encoding.Default.GetBytes(this_buff), 0, System.Text.Encoding.Default.GetByteCount(this_buff));
+                    byte[] this_buff = System.Text.Encoding.Default.GetBytes(file_info.file_name);
+                    pack_файл.Write(this_buff, 0, this_buff.Length);
                     pack_файл.Write(BitConverter.GetBytes(0), 0, 1);
                     pack_файл.Write(BitConverter.GetBytes(next_byte), 0, 8);
                     pack_файл.Write(BitConverter.GetBytes(file_info.size), 0, 8);
