@@ -116,10 +116,8 @@ namespace installer_lisp_lib
                 }
                 foreach (files_table file_info in оглавление)
                 {
-                    FileStream file_to_pack = new FileStream(path  +file_info.file_name, FileMode.Open, FileAccess.Read);
                     byte[] buff = System.IO.File.ReadAllBytes(path + file_info.file_name);
                     pack_файл.Write(buff, 0, buff.Length);
-                    file_to_pack.Close();
                 }
                 pack_файл.Close();
             }
