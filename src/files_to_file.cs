@@ -98,9 +98,10 @@ namespace installer_lisp_lib
                     {
                         FileInfo fileinf = new FileInfo(file_name_into_here);
                         long size = fileinf.Length;
-                        оглавление.Add(new files_table(file_name_into_here.Substring(path.Length).Replace(Path.DirectorySeparatorChar, '\\'), next_byte, size));
+                        string имя_в_пакете = file_name_into_here.Substring(path.Length).Replace(Path.DirectorySeparatorChar, '\\');
+                        оглавление.Add(new files_table(имя_в_пакете, next_byte, size));
                         counter++;
-                        next_byte += System.Text.Encoding.Default.GetByteCount(file_name_into_here.Substring(path.Length)) + 17;
+                        next_byte += System.Text.Encoding.Default.GetByteCount(имя_в_пакете) + 17;
                     }
                 }
                 FileStream pack_файл = new FileStream(file_name, FileMode.Create, FileAccess.ReadWrite);
